@@ -79,7 +79,7 @@ namespace CSharpUpdater
 				invocation.GetParent<IfElseStatement>() ??
 				invocation.GetParent<YieldReturnStatement>() ??
 				invocation.GetParent<ForeachStatement>() ??
-				invocation.GetParent<SwitchStatement>() ??
+				(Statement)invocation.GetParent<SwitchStatement>() ??
 				invocation.GetParent<VariableDeclarationStatement>();
 
 			SourcePosition insertLocation = stmt.StartLocation.AsSourcePosition();
@@ -133,7 +133,7 @@ namespace CSharpUpdater
 		void RemoveArgumentKeepingPossibleSideEffects (Expression argument, int argumentCount, int index, string name, SourcePosition position)
 		{
 			var varName = UniqueNameProvider.Instance.MakeName (name, argument.StartLocation.Line, argument.StartLocation.Column);
-			SourceRange range = new SourceRange (argument.StartLocation.AsSourcePosition (), new SourcePosition (argument.EndLocation.Line, argument.EndLocation.Column + 1));
+			SourceRange range = new SourceRange (argument.StartLocation.AsSourcePosition (), new SourcePosition (argument.EndLocation.Line, argument.EndLocation.Column));
 			var update = UpdateCollector.Move (range, position);
 			update.InclusiveRange = false;
 			UpdateCollector.Insert (argument.StartLocation.AsSourcePosition (), String.Format ("var {0} = ", varName));
