@@ -26,7 +26,9 @@ namespace CSharpUpdater
             }
 
             var configuration = new ConfigurationFile(args[0]);
-            var syntaxTrees = args.Skip(1).Where(a => a.EndsWith(".cs")).Select(f => new CSharpParser().Parse(File.ReadAllText(f), f)).ToList();
+            var scripts = args.Skip(1).Where(a => a.EndsWith(".cs")).ToList();
+            var texts = scripts.Select(File.ReadAllText).ToList();
+            var syntaxTrees = scripts.Select((f, i) => new CSharpParser().Parse(texts[i], f)).ToList();
             var assemblies = args.Skip(1).Where(a => a.EndsWith(".dll")).Select(a => new CecilLoader().LoadAssemblyFile(a));
             var files = syntaxTrees.Select(t => t.ToTypeSystem()).ToList();
             var compilation = new CSharpProjectContent()
@@ -48,7 +50,7 @@ namespace CSharpUpdater
 
                 if (context.Collector.Count > 0)
                 {
-                    var document = new CSharpDocument(new ReadOnlyDocument(File.ReadAllText(syntaxTree.FileName)));
+                    var document = new CSharpDocument(new ReadOnlyDocument(texts[i]));
                     File.WriteAllText(syntaxTree.FileName, context.Collector.ApplyTo(document));
                 }
                 Console.WriteLine("{0}: {1} updates", syntaxTree.FileName, context.Collector.Count);
