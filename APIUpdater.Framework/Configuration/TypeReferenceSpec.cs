@@ -1,18 +1,16 @@
 namespace APIUpdater.Framework.Configuration
 {
     /// <summary>
-    /// A type by namespace and name; a nested type also names its declaring type.
+    /// A type by namespace and name; a nested type also names its declaring type. The assembly that
+    /// holds it is no part of what a spec matches.
     /// </summary>
     public class TypeReferenceSpec
     {
         public TypeReferenceSpec(string assemblyName, string @namespace, string entityName)
         {
-            AssemblyName = assemblyName;
             Namespace = @namespace;
             EntityName = entityName;
         }
-
-        public string AssemblyName { get; }
 
         public string Namespace { get; }
 
