@@ -102,7 +102,7 @@ namespace CSharpUpdater
 			if (type != null)
 				return type.GetMethods (candidate => SignatureMatches (candidate, methodSpec)).SingleOrDefault ();
 
-			context.Listener.Log (LogLevel.Info, "Fail to resolve target of replacement ({0}) because type {1} could not be resolved.", methodSpec, type.FullName);
+			context.Listener.Log (LogLevel.Info, "Fail to resolve target of replacement ({0}) because type {1} could not be resolved.", methodSpec, methodSpec.DeclaringType);
 			return null;
 		}
 

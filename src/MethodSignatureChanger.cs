@@ -81,6 +81,12 @@ namespace CSharpUpdater
 				invocation.GetParent<ForeachStatement>() ??
 				(Statement)invocation.GetParent<SwitchStatement>() ??
 				invocation.GetParent<VariableDeclarationStatement>();
+			if (stmt == null) {
+				context.Listener.Log (LogLevel.Info,
+					"{0} ({1}, {2}): call to method '{3}' outside of a statement cannot be automatically updated (signature change). Please, fix this manually.",
+					Resolver.UnresolvedFile.FileName, invocation.StartLocation.Line, invocation.StartLocation.Column, methodName);
+				return;
+			}
 
 			SourcePosition insertLocation = stmt.StartLocation.AsSourcePosition();
 			int argumentCount = invocation.Arguments.Count;
@@ -102,9 +108,8 @@ namespace CSharpUpdater
 					stmt is YieldReturnStatement))
 				stmt = stmt.Parent;
 			
-			if (stmt != null)
-				if (stmt.Parent is BlockStatement || stmt.Parent is SwitchSection)
-					return;
+			if (stmt == null || stmt.Parent is BlockStatement || stmt.Parent is SwitchSection)
+				return;
 
 			UpdateCollector.Insert (stmt.PrevSibling.EndLocation.AsSourcePosition (), " {");
 			UpdateCollector.Insert (stmt.EndLocation.AsSourcePosition (), " }");

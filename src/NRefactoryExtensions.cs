@@ -65,10 +65,12 @@ namespace CSharpUpdater
 
             var type = self;
             var spec = new TypeReferenceSpec(null, type.Namespace, TypeNameWithGenericArgsFrom(type));
+            var nested = spec;
             while (type.DeclaringType != null)
             {
                 type = type.DeclaringType;
-                spec.DeclaringType = new TypeReferenceSpec(null, type.Namespace, TypeNameWithGenericArgsFrom(type));
+                nested.DeclaringType = new TypeReferenceSpec(null, type.Namespace, TypeNameWithGenericArgsFrom(type));
+                nested = nested.DeclaringType;
             }
 
             return spec;

@@ -66,8 +66,8 @@ namespace CSharpUpdater
                 return false;
 
             // A type result's attributes are read from its type definition.
-            var type = (ITypeDefinition) trr.Type;
-            return ContainsAttribute<ObsoleteAttribute>(type.Attributes);
+            var type = trr.Type.GetDefinition();
+            return type != null && ContainsAttribute<ObsoleteAttribute>(type.Attributes);
         }
 
         private static bool ContainsAttribute<T>(System.Collections.Generic.IEnumerable<IAttribute> attributes)

@@ -152,6 +152,7 @@ class A
         w.Draw2(Name());
         d = w.Draw;
     }
+    Action e = () => new Widget().Draw(1, ""s"", true);
 }")[0];
 
             Assert.Contains("w.Draw(1, true);\n var Draw_9_19 = Name(); w.Draw(1, true);", script);
@@ -160,6 +161,8 @@ class A
             Assert.Contains("var Draw2_12_17 = Name(); w.Draw2();", script);
             Assert.Contains("d = w.Draw;", script);
             Assert.Contains("Info: " + Path.Combine(directory, "Script0.cs") + " (13, 13): delegates to method", output);
+            Assert.Contains("Action e = () => new Widget().Draw(1, \"s\", true);", script);
+            Assert.Contains("Info: " + Path.Combine(directory, "Script0.cs") + " (15, 22): call to method 'Draw' outside of a statement", output);
         }
 
         [Fact]
@@ -192,13 +195,15 @@ class A
         p.oldWidget.Draw(""wrong"");
         w.Draw(go.noSuchMember);
         e = w.OnClick;
+        var l = System.Collections.Generic.List<int>.ReferenceEquals(1);
     }
 }");
             var script = Path.Combine(directory, "Script0.cs");
 
             Assert.Contains("Warning: " + script + " (7, 9) Could not find the best candidate for 'w.Draw(System.String)' expression (Error: ", output);
             Assert.Contains("Warning: " + script + " (10, 13) Invalid delegate type", output);
-            Assert.Equal(2, output.Split('\n').Count(line => line.StartsWith("Warning:")));
+            Assert.Contains("Warning: " + script + " (11, 17) Could not find the best candidate for 'System.Collections.Generic.List<int>.ReferenceEquals(System.Int32)'", output);
+            Assert.Equal(3, output.Split('\n').Count(line => line.StartsWith("Warning:")));
         }
 
         /// <summary>
