@@ -72,8 +72,7 @@ namespace CSharpUpdater
 				return true;
 
 			var referencedType = Configuration.TypesToReplace.SingleOrDefault (tr => replacement.Target.DeclaringType.Matches (tr.Target));
-			bool result = referencedType != null && replacement.Target.DeclaringType.Matches (referencedType.Target);
-			return result;
+			return referencedType != null && replacement.Target.DeclaringType.Matches (referencedType.Target);
 		}
 
 		protected bool IsReplacementWithExtensionMethod(MemberReferenceReplacementConfig replacement)
@@ -86,7 +85,7 @@ namespace CSharpUpdater
 		private static string ReplacementFor (IMember original, T replacement)
 		{
 			string suffix = original.EntityType == EntityType.Property && replacement.Target.IsMethod ? "()" : String.Empty;
-			string name = replacement.Target.IsWildcard (APIUpdater.Framework.Configuration.MemberReferenceSpec.ReferenceSubcomponent.Name) ? original.Name : replacement.Target.MemberName;
+			string name = replacement.Target.IsWildcard (MemberReferenceSpec.ReferenceSubcomponent.Name) ? original.Name : replacement.Target.MemberName;
 			return name + suffix;
 		}
 

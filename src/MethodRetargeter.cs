@@ -22,7 +22,7 @@ namespace CSharpUpdater
 			}
 			
 			MemberReferenceExpression mre = (MemberReferenceExpression)invocation.Target;
-			Expression argumentReplacedByTargetObject = invocation.Arguments.ElementAt ((int)replacement.ArgumentToReplace);
+			Expression argumentReplacedByTargetObject = invocation.Arguments.ElementAt (replacement.ArgumentToReplace);
 			UpdateCollector.Move (mre.Target.AsSourceRange (), argumentReplacedByTargetObject.StartLocation.AsSourcePosition ());
 			UpdateCollector.Move (argumentReplacedByTargetObject.AsSourceRange (), mre.Target.StartLocation.AsSourcePosition ());
 			UpdateCollector.Replace (nodeToReplace.AsSourceRange (), replacement.Target.MemberName);

@@ -14,7 +14,7 @@ using ICSharpCode.NRefactory.TypeSystem;
 
 namespace CSharpUpdater
 {
-    internal class ResolutionFailureHelper : ICSharpCode.NRefactory.CSharp.DepthFirstAstVisitor<bool>
+    internal class ResolutionFailureHelper : DepthFirstAstVisitor<bool>
     {
         private readonly CSharpUpdateContext context;
 
