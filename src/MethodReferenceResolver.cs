@@ -54,7 +54,7 @@ namespace CSharpUpdater
             return ResolveOverload(assignmentExpression.Right, assignmentExpression.Left);
         }
 
-        private IMember ResolveOverload(Expression expression, AstNode deletegateType)
+        private IMember ResolveOverload(Expression expression, AstNode delegateType)
         {
             var resolveResult = context.Resolver.Resolve(expression);
             var mgrr = resolveResult as MethodGroupResolveResult;
@@ -65,7 +65,7 @@ namespace CSharpUpdater
             if (mgrr.Methods.Count() == 1)
                 return mgrr.Methods.ElementAt(0);
 
-            return ResolveOverloadDelegateType(expression, context.Resolver.Resolve(deletegateType), mgrr);
+            return ResolveOverloadDelegateType(expression, context.Resolver.Resolve(delegateType), mgrr);
         }
 
         private IMember ResolveOverloadDelegateType(Expression expression, ResolveResult variableType, MethodGroupResolveResult methodGroup)

@@ -78,9 +78,9 @@ namespace CSharpUpdater
 
             // Most users will not explicitly add the `UnityEngine.` namespace, so we try a little harder
             // to resolve the component type.
-            var typeFromNamepsace = Resolver.Compilation.FindType(new FullTypeName("UnityEngine." + literalComponentName));
-            if (typeFromNamepsace.Kind != TypeKind.Unknown)
-                return typeFromNamepsace;
+            var typeFromNamespace = Resolver.Compilation.FindType(new FullTypeName("UnityEngine." + literalComponentName));
+            if (typeFromNamespace.Kind != TypeKind.Unknown)
+                return typeFromNamespace;
 
             // Finally, try each of the namespaces in scope.
             var typesInScopeNames = Usings

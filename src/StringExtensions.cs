@@ -16,7 +16,7 @@ namespace CSharpUpdater
             // Can happen e.g. when using UnityEngine and a type with the same name as one in namespace
             // UnityEngine (e.g. `AssetBundle`) is referenced. We have to bring the compiler in a position where it
             // can differentiate between the two - and fully qualifying the name is the most robust way of doing so.
-            // This brings the invariant that all type named are fully qulified now "as necessary".
+            // This brings the invariant that all type names are fully qualified now "as necessary".
             if (HasNameClashWith(resolver, namespacesInScope, @namespace, unqualifiedTypeName))
                 return @namespace + "." + unqualifiedTypeName;
             return unqualifiedTypeName;
