@@ -58,10 +58,10 @@ namespace CSharpUpdater
 
 			var other = member.AsMemberReferenceSpec();
 			// SingleOrDefault throws if more than one removal entry matches the same member.
-			var memberReferenceRemover = Configuration.MemberReferencesToRemove.SingleOrDefault(
+			var removal = Configuration.MemberReferencesToRemove.SingleOrDefault(
 				candidate => candidate.Source.Matches (other));
 
-			if (memberReferenceRemover == null)
+			if (removal == null)
 				return;
 
 			// Argument declarations are recorded first, then the target visitor records the
@@ -113,13 +113,13 @@ namespace CSharpUpdater
 				var varName = UniqueNameProvider.Instance.MakeName(name, argument.StartLocation.Line, argument.StartLocation.Column);
 				if (argument.PrevSibling is CSharpTokenNode)
 				{
-					var res = (CSharpTokenNode)argument.PrevSibling;
+					var previousToken = (CSharpTokenNode)argument.PrevSibling;
 
 					// For Foo(a, b), the comma before b becomes "; var name = ", which ends the
 					// declaration for a and starts the one for b.
-					if (res.Role == Roles.Comma || res.Role == Roles.RPar)
+					if (previousToken.Role == Roles.Comma || previousToken.Role == Roles.RPar)
 					{
-						UpdateCollector.Replace(res.AsSourceRange(), "; var " + varName + " = ");
+						UpdateCollector.Replace(previousToken.AsSourceRange(), "; var " + varName + " = ");
 						continue;
 					}
 				} 

@@ -19,9 +19,9 @@ namespace CSharpUpdater
 		{
 		}
 
-		protected override MemberReferenceReplacementConfig ConfigFor(MemberReferenceSpec tbf)
+		protected override MemberReferenceReplacementConfig ConfigFor(MemberReferenceSpec memberReference)
 		{
-			return Configuration.MemberReferencesToReplace.FindMatch (tbf);
+			return Configuration.MemberReferencesToReplace.FindMatch (memberReference);
 		}
 
 		protected override void ApplyReplacement(IMember resolved, AstNode nodeToReplace, MemberReferenceReplacementConfig replacement)

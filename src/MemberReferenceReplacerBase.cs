@@ -155,7 +155,7 @@ namespace CSharpUpdater
 			        new SourceRange (namedExpression.PrevSibling.StartLocation.AsSourcePosition (), namedExpression.EndLocation.AsSourcePosition ());
 		}
 
-		protected abstract T ConfigFor(MemberReferenceSpec tbf);
+		protected abstract T ConfigFor(MemberReferenceSpec memberReference);
 
 		protected abstract void ApplyReplacement(IMember resolved, AstNode nodeToReplace, T replacement);
 	}

@@ -146,14 +146,14 @@ namespace CSharpUpdater
         private static string SafeGenericTypeNameFor(ResolveResult varType)
         {
             // Throws when the reflection name has no backtick or begins with one.
-            var typeName = RemoveRankInformation(varType.Type.ReflectionName);
+            var typeName = RemoveGenericArity(varType.Type.ReflectionName);
             if (typeName != null)
                 return typeName;
 
             throw new Exception(string.Format("Invalid generic delegate: {0}", varType.Type));
         }
 
-        private static string RemoveRankInformation(string name)
+        private static string RemoveGenericArity(string name)
         {
             var i = name.IndexOf('`');
             // An index of -1, meaning no backtick, or of 0 both give null.

@@ -28,9 +28,9 @@ namespace CSharpUpdater
 			UpdateCollector.Replace (nodeToReplace.AsSourceRange (), replacement.Target.MemberName);
 		}
 
-		protected override MethodRetargetConfig ConfigFor(MemberReferenceSpec tbf)
+		protected override MethodRetargetConfig ConfigFor(MemberReferenceSpec memberReference)
 		{
-			return Configuration.MethodRetargets.SingleOrDefault(candidate => candidate.Source.Matches(tbf));
+			return Configuration.MethodRetargets.SingleOrDefault(candidate => candidate.Source.Matches(memberReference));
 		}
 	}
 }

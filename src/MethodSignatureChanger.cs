@@ -26,7 +26,7 @@ namespace CSharpUpdater
 			private set;
 		}
 
-		public InvocationExpression Inv {
+		public InvocationExpression Invocation {
 			get;
 			set;
 		}
@@ -72,7 +72,7 @@ namespace CSharpUpdater
 		void ProcessInvocation(InvocationExpression invocation, string methodName, IEnumerable<int> removals)
 		{
 			RemovingAllArgsStartingAt = invocation.Arguments.Count.StartIndexForSequentialArgumentsRemoval (removals);
-			Inv = invocation;
+			Invocation = invocation;
 			WrapStatementsInBlockIfNeeded (invocation.Target);
 			var stmt = invocation.GetParent<ExpressionStatement>() as Statement ??
 				invocation.GetParent<ReturnStatement>() ??
@@ -117,7 +117,7 @@ namespace CSharpUpdater
 
 		void RemoveArgument (SourcePosition insertLocation, Expression argument, int argumentCount, int index, string name)
 		{
-			if (HasNonSideEffect(argument)) {
+			if (IsSideEffectFree(argument)) {
 				RemoveSideEffectFreeArgument(argument, index, argumentCount);
 				return;
 			}
@@ -166,7 +166,7 @@ namespace CSharpUpdater
 			}
 			else
 			{
-				var end = index + 1 >= argumentCount ? argument.NextNonTokenSibling().EndLocation : this.Inv.Arguments.ElementAt(index + 1).StartLocation;
+				var end = index + 1 >= argumentCount ? argument.NextNonTokenSibling().EndLocation : this.Invocation.Arguments.ElementAt(index + 1).StartLocation;
 				SourcePosition endPos = new SourcePosition(end.Line, end.Column - 1);
 				return new SourceRange(argument.NextSibling.StartLocation.AsSourcePosition(), endPos);
 			}
@@ -174,14 +174,14 @@ namespace CSharpUpdater
 
 		SourceRange RangeFromPreviousParameterTo(Expression argument, int index)
 		{
-			var start = this.Inv.Arguments.ElementAt(index - 1).EndLocation.AsSourcePosition();
+			var start = this.Invocation.Arguments.ElementAt(index - 1).EndLocation.AsSourcePosition();
 			var endLocation = argument.StartLocation;
 			var end = new SourcePosition(endLocation.Line, endLocation.Column - 1);
 
 			return new SourceRange(start, end);
 		}
 
-		bool HasNonSideEffect (Expression argument)
+		bool IsSideEffectFree (Expression argument)
 		{
 			var resolveResult = Resolver.Resolve (argument);
 			var memberResult = resolveResult as MemberResolveResult;
