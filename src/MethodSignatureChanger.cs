@@ -96,9 +96,9 @@ namespace CSharpUpdater
 			}
 		}
 		
-		void WrapStatementsInBlockIfNeeded (AstNode mre)
+		void WrapStatementsInBlockIfNeeded (AstNode target)
 		{
-			var stmt = mre;
+			var stmt = target;
 			while (stmt != null && !(stmt is ExpressionStatement ||
 					stmt is VariableDeclarationStatement ||
 					stmt is IfElseStatement ||

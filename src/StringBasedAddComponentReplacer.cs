@@ -83,10 +83,10 @@ namespace CSharpUpdater
                 return typeFromNamespace;
 
             // Finally, try each of the namespaces in scope.
-            var typesInScopeNames = Usings
+            var typeInScope = Usings
                 .Select(ns => Resolver.Compilation.FindType(new FullTypeName(ns + "." + literalComponentName)))
                 .FirstOrDefault(r => r.Kind != TypeKind.Unknown);
-            return typesInScopeNames ?? new UnknownType(new FullTypeName(literalComponentName));
+            return typeInScope ?? new UnknownType(new FullTypeName(literalComponentName));
         }
 
         private string TryResolveLiteralComponentName(Expression componentArg)
